@@ -102,6 +102,7 @@ namespace selnovia.gps.tests
             }
             Assert.Contains(90, headings);
             Assert.Equal(180, packet.m_heading);
+            Assert.Equal(3, packet.m_source);
             Assert.Equal(0, packet.m_velocity);
             assertAt(this.geo(20, 10), packet);
         }

@@ -47,28 +47,26 @@ namespace selnovia.common.util
 
             int[] xs = segment.m_xPoints;
             int[] ys = segment.m_yPoints;
-            int end = GeomUtils.distanceOnPolyline(xs, ys, n, dist, forward);
-            if (end == -1)
-            {
-                end = forward ? n - 1 : 0;
-                return new int[] { xs[end], ys[end] };
-            }
-
             int step = forward ? 1 : -1;
             double left = dist;
-            for (int i = forward ? 1 : n - 2; i != end; i += step)
+            for (int end = forward ? 1 : n - 2; end >= 0 && end < n; end += step)
             {
-                left -= GeomUtils.length(xs[i - step], ys[i - step], xs[i], ys[i]);
+                int start = end - step;
+                double pieceLength = GeomUtils.length(xs[start], ys[start], xs[end], ys[end]);
+                if (left <= pieceLength)
+                {
+                    double part = pieceLength > 0 ? left / pieceLength : 0;
+                    return new int[]
+                    {
+                        xs[start] + (int)Math.Round((xs[end] - xs[start]) * part),
+                        ys[start] + (int)Math.Round((ys[end] - ys[start]) * part)
+                    };
+                }
+                left -= pieceLength;
             }
 
-            int start = end - step;
-            double pieceLength = GeomUtils.length(xs[start], ys[start], xs[end], ys[end]);
-            double part = pieceLength > 0 ? left / pieceLength : 0;
-            return new int[]
-            {
-                xs[start] + (int)Math.Round((xs[end] - xs[start]) * part),
-                ys[start] + (int)Math.Round((ys[end] - ys[start]) * part)
-            };
+            int last = forward ? n - 1 : 0;
+            return new int[] { xs[last], ys[last] };
         }
     }
 }
