@@ -37,8 +37,8 @@ namespace selnovia.gps
 
         private int m_packetCount;
         /// <summary>
-        /// -1 marks that no packet has been created yet; createNewPacket then takes the current
-        /// time as the base so the first time delta is 0.
+        /// -1 marks that no packet has been created yet; createNewPacket or modifyStateOfPrevPacket
+        /// then takes the current time as the base so the first time delta is 0.
         /// </summary>
         private long m_packetCreationTime = -1;
         private int m_lastSpeed = -1;
@@ -442,8 +442,7 @@ namespace selnovia.gps
                 someErrorHappened = true;
             }
 
-            // Keeps -1 if the lookup throws; the range check below then falls back to the last
-            // pair of points.
+            // Keeps -1 if the lookup throws; that is an error, which ends this packet below.
             int index = -1;
 
             // Trying to find where after the deltaDist 
@@ -455,6 +454,19 @@ namespace selnovia.gps
             {
                 this.modifyStateOfPrevPacket(timeStamp, 0);   
                 someErrorHappened = true;
+            }
+
+            // A missing segment, or one with fewer than two points, gives no pair of points for
+            // the heading: the previous packet is kept with the error status.
+            if (!someErrorHappened && this.m_workSegment.m_nPoints < 2)
+            {
+                this.modifyStateOfPrevPacket(timeStamp, 0);
+                someErrorHappened = true;
+            }
+
+            if (someErrorHappened)
+            {
+                return;
             }
 
             // The heading comes from the point before the found index, in the direction of travel.
@@ -577,6 +589,11 @@ namespace selnovia.gps
 					break;
 			}
 
+            if (this.m_packetCreationTime == -1)
+            {
+                this.m_packetCreationTime = timeStamp;
+            }
+
             this.m_lastGpsPacket.m_time += (int)(timeStamp - this.m_packetCreationTime);
             this.m_lastGpsPacket.m_creationTime = timeStamp;
 
@@ -586,10 +603,10 @@ namespace selnovia.gps
 
         private int filterSpeedForNextPacket(int speed, int deltaTime)
         {
-            // Limits are proportional to the elapsed time: 100 ms allows a change of only
+            // Limits are proportional to the elapsed time but at least 1, since 100 ms gives
             // 5*100/1000 = 0 after integer division, while 1000 ms allows 5.
-            int deltaDecceleration = (MAX_DECCELERATION * deltaTime)/1000; // In dKm/h
-            int deltaAcceleration = (MAX_ACCELERATION * deltaTime)/1000; // In dKm/h
+            int deltaDecceleration = Math.Max(1, (MAX_DECCELERATION * deltaTime)/1000); // In dKm/h
+            int deltaAcceleration = Math.Max(1, (MAX_ACCELERATION * deltaTime)/1000); // In dKm/h
 
             // Applies the percentage; dividing by PERIOD works only because it equals 100. For
             // example 60 at 200% gives 120.

@@ -49,8 +49,8 @@ namespace selnovia.gps
 
         /// <summary>
         /// State machine: '$' starts a sentence, characters up to ',' or '*' form the command, then
-        /// data runs until '*' or '\r'. It returns at '\r', so bytes after it in this buffer are
-        /// dropped.
+        /// data runs until '*' or '\r'. After either it waits for the next '$', so one buffer may
+        /// hold several sentences.
         /// </summary>
         public virtual void parseNMEA(sbyte[] dataArray, int length)
         {
@@ -97,7 +97,7 @@ namespace selnovia.gps
                         {
                             this.processCommand();
                             this.m_state = NP_STATE_SOM;
-                            return;
+                            break;
                         }
                         else
                         {
@@ -296,9 +296,9 @@ namespace selnovia.gps
             int index = 0;
             int count = 0;
 
-            // Walks past fieldNum commas; the loop check allows index to reach m_dataLength, one
-            // past the data.
-            while (count != fieldNum && index <= this.m_dataLength)
+            // Walks past fieldNum commas within the data; m_data past m_dataLength holds older
+            // sentences.
+            while (count != fieldNum && index < this.m_dataLength)
             {
                 if (this.m_data[index] == ',')
                 {
@@ -317,8 +317,8 @@ namespace selnovia.gps
                 }
             }
 
-            // check if it is no data
-            if (this.m_data[index] == ',' || this.m_data[index] == '*')
+            // check if it is no data: the field is missing or empty
+            if (index >= this.m_dataLength || this.m_data[index] == ',' || this.m_data[index] == '*')
             {
                 return -1;
             }

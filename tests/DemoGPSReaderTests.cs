@@ -23,6 +23,7 @@ namespace selnovia.gps.tests
             private static readonly int[][] YS = { new[] { 0, 20 }, new[] { 20, 20 }, new[] { 20, 0 } };
 
             public int m_originLinkID = 1;
+            public bool m_hasSegments = true;
 
             public virtual int getOriginLinkID()
             {
@@ -49,6 +50,10 @@ namespace selnovia.gps.tests
 
             public virtual int fillSegment(int linkID, Segment segment)
             {
+                if (!this.m_hasSegments)
+                {
+                    return 0;
+                }
                 int i = Array.FindIndex(IDS, id => Math.Abs(id) == Math.Abs(linkID));
                 segment.m_xPoints = XS[i];
                 segment.m_yPoints = YS[i];
@@ -108,11 +113,33 @@ namespace selnovia.gps.tests
         }
 
         [Fact]
-        public void NoRouteBadOriginAndCancel()
+        public void AHostPollingEvery100MillisecondsSpeedsUpAndMoves()
         {
+            DemoGPSReader reader = new DemoGPSReader(new RouteRepository(), this.m_topoUtil);
+            GPSPacket packet = new GPSPacket();
+            Assert.True(reader.initRoute());
+            for (int poll = 0; poll < 15; poll++)
+            {
+                Thread.Sleep(100);
+                reader.getGPSData(packet);
+            }
+            Assert.True(packet.m_velocity > 30);
+            Assert.True(packet.m_lat > this.geo(0, 5)[0]);
+        }
+
+        [Fact]
+        public void NoRouteBadOriginMissingSegmentAndCancel()
+        {
+            RouteRepository broken = new RouteRepository();
+            broken.m_hasSegments = false;
+            DemoGPSReader brokenReader = new DemoGPSReader(broken, this.m_topoUtil);
+            GPSPacket packet = new GPSPacket();
+            brokenReader.initRoute();
+            brokenReader.getGPSData(packet);
+            Assert.Equal(6, packet.m_status);
+
             RouteRepository repository = new RouteRepository();
             DemoGPSReader reader = new DemoGPSReader(repository, this.m_topoUtil);
-            GPSPacket packet = new GPSPacket();
             Assert.Equal(0, reader.getGPSData(packet));
             Assert.Equal(5, packet.m_status);
 
@@ -126,6 +153,8 @@ namespace selnovia.gps.tests
             Thread.Sleep(1000);
             reader.getGPSData(packet);
             Assert.Equal(50, packet.m_velocity);
+            // Time counts from the failed route, not from -1.
+            Assert.InRange(packet.m_time, 1000, 5000);
             reader.cancelRoute();
             Thread.Sleep(150);
             int count = reader.getGPSData(packet);

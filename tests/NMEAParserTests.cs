@@ -65,5 +65,22 @@ namespace selnovia.gps.tests
             Assert.Equal(1, packet.m_status);
             Assert.Equal(0, packet.m_altitude);
         }
+
+        [Fact]
+        public void SentencesWithoutChecksumsInOneBufferAndMissingFields()
+        {
+            NMEAParser parser = new NMEAParser();
+            GPSPacket packet = new GPSPacket();
+            feed(parser, "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,\r\n" +
+                "$GPRMC,123519.500,A,5123.1276,N,00020.9310,W\r\n");
+            Assert.Equal(1, parser.getGPSData(packet));
+            Assert.Equal(545, packet.m_altitude);
+            Assert.Equal(-348850, packet.m_lon);
+
+            // A shorter RMC without E/W does not take the W of the one before.
+            feed(parser, "$GPRMC,123520.500,A,5123.1276,N,00020.9310\r\n");
+            Assert.Equal(2, parser.getGPSData(packet));
+            Assert.Equal(348850, packet.m_lon);
+        }
     }
 }
