@@ -202,7 +202,7 @@ namespace selnovia.gps
             int retVal = this.m_repository.fillLink(originLink, this.m_currWorkLink);
             if (retVal == 1)
             {
-                this.createNewPacket(0, originLink, this.m_repository.getOriginLinkPosition(), timeStamp, false);
+                this.createNewPacket(STARTING_SPEED, originLink, this.m_repository.getOriginLinkPosition(), timeStamp, false);
                 if (1 == this.m_lastGpsPacket.m_status) // the original link ID is ok
                 {
                     this.m_hasCreatedFirstPacket = true;
