@@ -18,8 +18,7 @@ namespace selnovia.gps
         private const int MAX_ACCELERATION = 5; //m/s^2
         private const int MAX_DECCELERATION = 5; //m/s^2
         /// <summary>
-        /// Minimum interval in milliseconds between generated packets; it is also the divisor that
-        /// turns s_demoSpeedLevel from a percentage into a factor.
+        /// Minimum interval in milliseconds between generated packets.
         /// </summary>
         private const int PERIOD = 100; //100 msec
         /// <summary>
@@ -608,9 +607,8 @@ namespace selnovia.gps
             int deltaDecceleration = Math.Max(1, (MAX_DECCELERATION * deltaTime)/1000); // In dKm/h
             int deltaAcceleration = Math.Max(1, (MAX_ACCELERATION * deltaTime)/1000); // In dKm/h
 
-            // Applies the percentage; dividing by PERIOD works only because it equals 100. For
-            // example 60 at 200% gives 120.
-            int retVal = (speed * s_demoSpeedLevel)/PERIOD;
+            // Applies the percentage; for example 60 at 200% gives 120.
+            int retVal = (speed * s_demoSpeedLevel)/100;
             if (retVal > (this.m_lastSpeed + deltaAcceleration)) // Trim to accelaration
             {
                 retVal = this.m_lastSpeed + deltaAcceleration;
