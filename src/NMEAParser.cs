@@ -7,10 +7,6 @@ namespace selnovia.gps
 {
     public partial class NMEAParser
     {
-        /// <summary>
-        /// Also used as the divisor in the knots conversion below, so changing it changes the
-        /// velocity too.
-        /// </summary>
         private const int NP_MAX_CHAN = 36;
         private const sbyte NP_STATE_SOM = 0;
         private const sbyte NP_STATE_CMD = 1;
@@ -208,8 +204,8 @@ namespace selnovia.gps
                 // Four decimals; times 185/36/10000 is about 0.0514, so 10.0 knots (100000) gives
                 // 51, i.e. 5.1 km/h in tenths.
                 int knots = this.parseValueAsInt(index, 4);
-                knots *= (185);
-                knots /= NP_MAX_CHAN;
+                knots *= 185;
+                knots /= 36;
                 this.m_workPacket.m_velocity = knots / 10000;
             }
 
