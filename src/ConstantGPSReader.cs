@@ -8,12 +8,12 @@ namespace selnovia.gps
         /// <summary>
         /// Packet number, bumped at most once per second by getPacketCount.
         /// </summary>
-        internal int n;
+        internal int m_packetCount;
         /// <summary>
         /// Millisecond timestamp of the last bump; it starts at 0, so the first poll always
         /// increments.
         /// </summary>
-        internal long latsTime;
+        internal long m_lastTime;
         public ConstantGPSReader()
         {
 
@@ -44,20 +44,20 @@ namespace selnovia.gps
             packet.m_lon = -348850; // -348850
 
             packet.m_creationTime = (System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
-            return n;
+            return this.m_packetCount;
         }
 
         public virtual int getPacketCount()
         {
             long nowTime = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            // Strictly more than 1000 ms is needed, so polling every 100 ms advances n roughly
-            // every eleventh call.
-            if (nowTime - this.latsTime > 1000)
+            // Strictly more than 1000 ms is needed, so polling every 100 ms advances the count
+            // roughly every eleventh call.
+            if (nowTime - this.m_lastTime > 1000)
             {
-                this.n++;
-                this.latsTime = nowTime;
+                this.m_packetCount++;
+                this.m_lastTime = nowTime;
             }
-            return this.n;
+            return this.m_packetCount;
         }
 
         public virtual int getType()

@@ -9,7 +9,7 @@ namespace selnovia.gps
         /// Cycle counter: getPacketCount advances it and getGPSData reads it, so the fix pattern
         /// follows how often callers poll for the count.
         /// </summary>
-        internal int n;
+        internal int m_packetCount;
         public FlickeringGPSReader()
         {
 
@@ -32,8 +32,8 @@ namespace selnovia.gps
         {
             packet.reset();
             // With a 60-step cycle, counts 0..19 report a fix and 20..59 report status 2 with no
-            // position; for example n=75 gives 15, which is a fix.
-            if (this.n % 60 < 20)
+            // position; for example a count of 75 gives 15, which is a fix.
+            if (this.m_packetCount % 60 < 20)
             {
                 packet.m_status = 1;
                 
@@ -49,14 +49,14 @@ namespace selnovia.gps
             }
             // Returns the counter without advancing it, so repeated reads between getPacketCount
             // calls see the same packet number.
-            return n;
+            return this.m_packetCount;
         }
 
         public virtual int getPacketCount()
         {
             // Post-increment: the caller gets the old value, and the next getGPSData sees the
             // advanced one.
-            return this.n++;
+            return this.m_packetCount++;
         }
 
         public virtual int getType()
